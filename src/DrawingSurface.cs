@@ -1,5 +1,9 @@
 using UnityEngine;
 
+public class DrawingSurface : MonoBehaviour
+{
+}
+
 /// <summary>
 /// Announces that this surface should be switched on for drawing.
 /// </summary>

@@ -2,6 +2,15 @@ using UnityEngine;
 using System.IO;
 using System.Collections;
 
+public class RequestSave : IEvent {}
+public class SavingBegan : IEvent {}
+public class SavingEnded : IEvent {}
+public class CaptureScreenshot : IEvent {}
+public class ScreenshotFlash : IEvent {}
+public class ScreenshotCaptured : IEvent {}
+public class MainMenuOpened : IEvent {}
+public class MainMenuClosed : IEvent {}
+
 /// <summary>
 /// Pause menu. Opening slides it 20 units down and, along with the slide, slows game time to 1% and
 /// fades out audio. It also runs the autosave countdown and the screenshot sequence.

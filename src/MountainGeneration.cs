@@ -2,6 +2,8 @@ using UnityEngine;
 
 public class MessageBegan : IEvent {}
 public class MessageEnded : IEvent {}
+public class ThinkThought : IEvent {}
+public class WeImploreYou : IEvent {}
 
 public class HadAThought : IEvent {
 	public ThoughtType type { get; private set; }

@@ -39,7 +39,7 @@ public class MountainGenerator : MonoBehaviour {
 
 		terrainData.SetHeights(0, 0, heights);
 
-		TerrainToolkit terrainToolkit = GetComponent<TerrainToolkit>();
+		TerrainToolkit.TerrainToolkit terrainToolkit = GetComponent<TerrainToolkit.TerrainToolkit>();
 
 		terrainToolkit.PerlinGenerator(10, 0.8f, 8, 0.2f);
 		

@@ -1,6 +1,10 @@
 using UnityEngine;
 using System.IO;
 
+public class GameResolutionChanged : IEvent { }
+public class ToggleDevsOnly : IEvent { }
+public class UnlockKeys : IEvent { }
+
 /// <summary>
 /// Holds the option flags and saves or loads progress. The legacy path keeps flags in PlayerPrefs
 /// and the level in Mountain.sav. The current path writes everything to envSaveFile through

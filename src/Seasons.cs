@@ -2,6 +2,13 @@ using UnityEngine;
 using System;
 using System.IO;
 
+public class SeasonChanged : IEvent
+{
+    public Season previous { get; private set; }
+    public Season current { get; private set; }
+    public SeasonChanged(Season previous, Season current) { this.previous = previous; this.current = current; }
+}
+
 [DoNotSerializePublic]
 public class Seasons : MonoBehaviour
 {

@@ -1,3 +1,20 @@
+public class SpaceDebrisImpact : IEvent {
+	public SpaceDebris debris { get; private set; }
+	public SpaceDebrisImpact(SpaceDebris sd) { debris = sd; }
+}
+
+public class SpaceDebrisDestroyed : IEvent {
+	public SpaceDebris debris { get; private set; }
+	public SpaceDebrisDestroyed(SpaceDebris sd) { debris = sd; }
+}
+
+public class SpaceDebrisUprooted : IEvent {
+	public SpaceDebris debris { get; private set; }
+	public SpaceDebrisUprooted(SpaceDebris sd) { debris = sd; }
+}
+
+public class DestroySpaceDebris : IEvent { }
+
 public class SpaceDebris : UnityEngine.MonoBehaviour {
 	private const uint debrisSaveVersion = 3;
 

@@ -1,0 +1,5 @@
+public class ButtonQualityLevel : Button {
+	public event System.Action<ButtonQualityLevel> OnChanged;
+
+	public QualityLevel level;
+}

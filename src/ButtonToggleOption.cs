@@ -1,0 +1,3 @@
+public class ButtonToggleOption : Button {
+	public bool state;
+}

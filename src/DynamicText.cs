@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class DynamicText : MonoBehaviour {
+	public float size = 1f;
+}

@@ -1,0 +1,3 @@
+public enum EasingType {
+	Linear, ExpoEaseIn, ExpoEaseOut, ExpoEaseInOut
+}

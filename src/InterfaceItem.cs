@@ -1,0 +1,5 @@
+/// <summary>
+/// What menu focus moves between.
+/// </summary>
+public class InterfaceItem {
+}

@@ -1,0 +1,3 @@
+public enum MenuState {
+	Closed, Opening, Open, Closing
+}

@@ -1,0 +1,3 @@
+public static class Music {
+	public static float timeScale = 1f;
+}

@@ -1,0 +1,3 @@
+public enum QualityLevel {
+	Low, Medium, High
+}

@@ -1,0 +1,3 @@
+public enum QualityPreset {
+	None, One, Two, Three, Four, Custom
+}

@@ -1,0 +1,3 @@
+public enum QualitySetting {
+	Flora, Shadows, Textures, Particles, Bloom, ColorCorrect, SunShafts, AmbientOcclude, Lines, Blur
+}

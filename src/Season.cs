@@ -1,0 +1,3 @@
+public enum Season {
+	Spring, Summer, Autumn, Winter
+}

@@ -1,0 +1,3 @@
+public enum ThoughtType {
+	Greeting, Weather, Zen, Entreaty
+}
