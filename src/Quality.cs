@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using UnityEngine;
 
 public class QualitySettingChanged : IEvent {
 	public QualitySetting setting { get; private set; }
@@ -11,9 +12,25 @@ public class QualitySettingChanged : IEvent {
 /// </summary>
 public static class Quality {
 	static QualityLevel s_flora = QualityLevel.Medium, s_shadows = QualityLevel.Medium, s_textures = QualityLevel.Medium, s_particles = QualityLevel.Medium;
-	static bool s_bloom = true, s_colorCorrect = true, s_sunShafts = true, s_ambientOcclude = true, s_lines = true, s_blur = true;
+	static bool s_bloom = true, s_colorCorrect = true, s_sunShafts = true, s_ambientOcclude, s_lines, s_blur;
 
-	public static QualityPreset preset = QualityPreset.Two;
+	static QualityPreset s_preset = QualityPreset.Two;
+
+	/// <summary>
+	/// One to Four set every level and toggle, One lowest and Four highest; Custom and None leave them.
+	/// </summary>
+	public static QualityPreset preset {
+		get { return s_preset; }
+		set {
+			s_preset = value;
+			switch (value) {
+			case QualityPreset.One: Apply(QualityLevel.Low, false, false); break;
+			case QualityPreset.Two: Apply(QualityLevel.Medium, true, false); break;
+			case QualityPreset.Three: Apply(QualityLevel.High, true, false); break;
+			case QualityPreset.Four: Apply(QualityLevel.High, true, true); break;
+			}
+		}
+	}
 
 	public static QualityLevel flora { get { return s_flora; } set { Set(ref s_flora, value, QualitySetting.Flora); } }
 	public static QualityLevel shadows { get { return s_shadows; } set { Set(ref s_shadows, value, QualitySetting.Shadows); } }
@@ -32,7 +49,19 @@ public static class Quality {
 		EventManager.instance.QueueEvent(new QualitySettingChanged(setting));
 	}
 
+	static void Apply(QualityLevel level, bool effects, bool costlyEffects) {
+		flora = shadows = textures = particles = level;
+		bloom = colorCorrect = sunShafts = effects;
+		ambientOcclude = lines = blur = costlyEffects;
+	}
+
+	/// <summary>
+	/// Picks a preset from the machine's processors and memory (MB).
+	/// </summary>
 	public static void SetQualityFromDevice() {
+		int cores = SystemInfo.processorCount, memory = SystemInfo.systemMemorySize;
+		preset = cores >= 8 && memory >= 8000 ? QualityPreset.Four : cores >= 4 && memory >= 4000 ? QualityPreset.Three
+			: cores >= 2 && memory >= 2000 ? QualityPreset.Two : QualityPreset.One;
 	}
 
 	public static void Serialize(BinaryWriter writer) {

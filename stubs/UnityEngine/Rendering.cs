@@ -16,8 +16,9 @@ namespace UnityEngine {
 		static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 		internal Vector3[] verts => m_vertices;
 		internal int[] tris => m_triangles;
-		public Vector3[] vertices { get => Copy(m_vertices); set { m_vertices = Copy(value); RecalculateBounds(); } }
-		public int[] triangles { get => Copy(m_triangles); set => m_triangles = Copy(value); }
+		// As in Unity, bounds follow the vertices only on their first assignment, and every triangles assignment.
+		public Vector3[] vertices { get => Copy(m_vertices); set { bool first = m_vertices.Length == 0; m_vertices = Copy(value); if (first) RecalculateBounds(); } }
+		public int[] triangles { get => Copy(m_triangles); set { m_triangles = Copy(value); RecalculateBounds(); } }
 		public Vector3[] normals { get => Copy(m_normals); set => m_normals = Copy(value); }
 		public Vector2[] uv { get => Copy(m_uv); set => m_uv = Copy(value); }
 		public Color[] colors { get => Copy(m_colors); set => m_colors = Copy(value); }
