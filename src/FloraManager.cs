@@ -899,7 +899,7 @@ public class FloraManager : MonoBehaviour {
 			z = bounds.min.z;
 			for(var gz = 0; gz < m_gridSizeZ && m_totalTrees < maxTrees; ++gz) {
 
-				if ((bool)m_rocks[gx, gz]) {
+				if ((bool)m_rocks[gx, gz] || (bool)m_trees[gx, gz]) {
 					totalSkipped++;
 				} else {
 
