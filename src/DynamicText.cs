@@ -1,5 +1,6 @@
 using UnityEngine;
 
 public class DynamicText : MonoBehaviour {
+	public string text;
 	public float size = 1f;
 }

@@ -1,5 +1,10 @@
 /// <summary>
-/// What menu focus moves between.
+/// What menu focus moves between: a control, whose up/down/left/right name its neighbours.
 /// </summary>
 public class InterfaceItem {
+	public readonly Button button;
+
+	public InterfaceItem(Button button) {
+		this.button = button;
+	}
 }

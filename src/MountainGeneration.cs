@@ -143,6 +143,7 @@ public class MountainGeneration : MonoBehaviour {
 				return;
 			} else {
 				OnApplicationFocus(isFocused);
+				m_state = State.Done;
 				Think(ThoughtType.Greeting);
 			}
 		}
