@@ -40,16 +40,20 @@ public class CoverArtActionHistory : MonoBehaviour
 
   void SetColor (Color c)
   {
+    CoolStuff.SetColor (renderer, c);
   }
 
   void SetText (string text)
   {
+    GetComponent<DynamicText> ().text = text;
   }
 
   void Update ()
   {
-    if (!m_bounce.done)
+    if (!m_bounce.done) {
       m_bounce.Update ();
+      transform.localScale = Vector3.one * m_bounce.value;
+    }
   }
   
   void OnMouseDown ()

@@ -6,7 +6,7 @@ public class TOD_Sky : MonoBehaviour {
 	public TOD_CycleParameters Cycle = new TOD_CycleParameters();
 	public TOD_Components Components = new TOD_Components();
 	/// <summary>Game hours that pass per second of game time.</summary>
-	public float HoursPerSecond = 1f / 60f;
+	const float HoursPerSecond = 1f / 60f;
 	public Color MoonColor = new Color(0.5f, 0.55f, 0.7f);
 
 	public bool IsDay { get { return Direction(false).y > 0; } }
