@@ -29,5 +29,7 @@ static class Program {
 			Console.WriteLine(Game.Status());
 		}
 		Console.WriteLine(Game.Status());
+		// The engine writes PlayerPrefs on quit.
+		PlayerPrefs.Save();
 	}
 }

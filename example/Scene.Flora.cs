@@ -36,6 +36,8 @@ public static partial class Scene {
 				var floater = New("RockFloat" + i, ring.transform, new Vector3(Mathf.Cos(angle) * 220, 60 + 20 * k, Mathf.Sin(angle) * 220));
 				Shape(New("Mesh", floater.transform), Sphere("RockFloat", 6, 4), Mat("Rock", Color.gray));
 			}
+			// A SweetRock, so the static save keeps the ring.
+			ring.AddComponent<SweetRock>();
 			EngineHost.Register("Rocks/" + flora.FloatRocks[k], ring);
 		}
 

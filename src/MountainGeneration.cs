@@ -39,7 +39,7 @@ public class MountainGeneration : MonoBehaviour {
 
 	public MenuController MenuController;
 
-	public State m_state;
+	[DoNotSerialize] public State m_state;
 	float m_waitTimer;
 
 	public float m_nextThoughtTimer;

@@ -200,6 +200,7 @@ public class SpaceDebris : UnityEngine.MonoBehaviour {
 		writer.Write(m_bDestroyed);
 		writer.Write(m_bHovering);
 		// After ParentDestroyed this is the Rigidbody root, not this object.
+		if (!m_destroyThis) m_destroyThis = gameObject; // Spawned in the saving frame, not started yet.
 		writer.Write(m_destroyThis.transform.localScale);
 		writer.Write(m_destroyThis.transform.localPosition);
 		writer.Write(m_destroyThis.transform.localRotation);

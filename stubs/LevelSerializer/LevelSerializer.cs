@@ -48,7 +48,9 @@ public static class LevelSerializer {
 
 	/// <summary>Each saved object is matched to a scene object of its name under its restored parent
 	/// that no earlier record took; if there is none, the Resources prefab of its name (without
-	/// "(Clone)") is instantiated there. Afterwards each restored object is sent OnDeserialized.</summary>
+	/// "(Clone)") is instantiated there; with neither, it and its children are skipped. Fields are
+	/// restored onto the components the object has. Afterwards each restored object is sent
+	/// OnDeserialized.</summary>
 	public static void LoadSavedLevelFromFile(string filename) {
 		IsDeserializing = true;
 		GameObject[] prefabs = Resources.LoadAll<GameObject>("");
@@ -59,35 +61,41 @@ public static class LevelSerializer {
 			for (int i = 0; i < count; i++) {
 				string name = reader.ReadString();
 				int parentIndex = reader.ReadInt32();
-				Transform parent = parentIndex < 0 ? null : restored[parentIndex].transform;
-				IEnumerable<Transform> candidates = parent != null ? parent.Cast<Transform>() : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
-				Transform found = candidates.FirstOrDefault(t => t.name == name && !taken.Contains(t.gameObject));
-				GameObject go;
-				if (found != null) {
-					go = found.gameObject;
-				} else {
-					string prefabName = name.Replace("(Clone)", string.Empty);
-					GameObject prefab = prefabs.FirstOrDefault(p => p.name == prefabName);
-					go = prefab != null ? (GameObject)UnityEngine.Object.Instantiate(prefab) : new GameObject(name);
-					go.name = name;
-					go.transform.parent = parent;
+				Transform parent = parentIndex < 0 ? null : restored[parentIndex]?.transform;
+				GameObject go = null;
+				if (parentIndex < 0 || parent != null) {
+					IEnumerable<Transform> candidates = parent != null ? parent.Cast<Transform>() : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+					Transform found = candidates.FirstOrDefault(t => t.name == name && !taken.Contains(t.gameObject));
+					GameObject prefab = prefabs.FirstOrDefault(p => p.name == name.Replace("(Clone)", string.Empty));
+					if (found != null) {
+						go = found.gameObject;
+					} else if (prefab != null) {
+						go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+						go.name = name;
+						go.transform.parent = parent;
+					}
 				}
 				restored.Add(go);
-				taken.Add(go);
-				go.transform.localPosition = (Vector3)Read(reader, typeof(Vector3), null);
-				go.transform.localRotation = (Quaternion)Read(reader, typeof(Quaternion), null);
-				go.transform.localScale = (Vector3)Read(reader, typeof(Vector3), null);
+				object position = Read(reader, typeof(Vector3), null), rotation = Read(reader, typeof(Quaternion), null), scale = Read(reader, typeof(Vector3), null);
+				if (go != null) {
+					taken.Add(go);
+					go.transform.localPosition = (Vector3)position;
+					go.transform.localRotation = (Quaternion)rotation;
+					go.transform.localScale = (Vector3)scale;
+				}
 				int components = reader.ReadInt32();
 				for (int c = 0; c < components; c++) {
 					Type type = Type.GetType(reader.ReadString());
-					Component component = go.GetComponent(type) ?? go.AddComponent(type);
-					foreach (FieldInfo f in Fields(type))
-						f.SetValue(component, Read(reader, f.FieldType, f.GetValue(component)));
+					Component component = go == null ? null : go.GetComponent(type);
+					foreach (FieldInfo f in Fields(type)) {
+						object value = Read(reader, f.FieldType, component == null ? null : f.GetValue(component));
+						if (component != null) f.SetValue(component, value);
+					}
 				}
 			}
 		}
 		foreach (GameObject go in restored)
-			go.SendMessage("OnDeserialized", null, SendMessageOptions.DontRequireReceiver);
+			if (go != null) go.SendMessage("OnDeserialized", null, SendMessageOptions.DontRequireReceiver);
 		IsDeserializing = false;
 	}
 
