@@ -64,9 +64,17 @@ public static class Game {
 		var seasons = Seasons.instance;
 		var flora = FloraManager.instance;
 		return string.Format(CultureInfo.InvariantCulture,
-			"status time={0:F1} season={1} cycle={2} generated={3} trees={4} plants={5} rocks={6} debris={7} menu={8} message=\"{9}\"",
+			"status time={0:F1} season={1} cycle={2} generated={3} trees={4} plants={5} rocks={6} debris={7} menu={8} focus={9} message=\"{10}\"",
 			time, seasons.current, seasons.cycles, MountainMeshMangler.instance.generated, flora.m_totalTrees, flora.m_totalPlants,
 			flora.m_totalRocks, UnityEngine.Object.FindObjectsOfType<SpaceDebris>().Length,
-			UnityEngine.Object.FindObjectOfType<MenuMain>().state, message.Replace("\n", "\\n"));
+			UnityEngine.Object.FindObjectOfType<MenuMain>().state,
+			Focus(), message.Replace("\n", "\\n"));
+	}
+
+	// The focused control, with its state when it is a toggle.
+	static string Focus() {
+		Button button = MenuController.focusedItem == null ? null : MenuController.focusedItem.button;
+		var toggle = button as ButtonToggleOption;
+		return toggle ? toggle.name + "=" + toggle.state : button ? button.name : "";
 	}
 }
