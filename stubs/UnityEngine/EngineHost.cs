@@ -34,7 +34,7 @@ namespace UnityEngine {
 
 		public static void KeyDown(string key) => Input.s_keys.Add(key);
 		public static void MouseDelta(float dx, float dy) { Input.s_mouseX += dx; Input.s_mouseY += dy; }
-		public static void MouseDown(GameObject target) { Input.s_down = true; Input.s_downOn = target; }
-		public static void MouseUp(GameObject target) { Input.s_up = true; Input.s_upOn = target; }
+		public static void MouseDown(GameObject target) => Input.s_downOn = target;
+		public static void MouseUp(GameObject target) => Input.s_upOn = target;
 	}
 }

@@ -202,7 +202,6 @@ namespace UnityEngine {
 
 			EndOfFrameDestroys();
 			if (s_level >= 0) {
-				Application.loadedLevel = s_level;
 				s_level = -1;
 				LoadScene();
 			}

@@ -9,7 +9,6 @@ namespace UnityEngine {
 	public static class Application {
 		public static string persistentDataPath { get; internal set; } = "";
 		public static int targetFrameRate { get; set; } = -1;
-		public static int loadedLevel { get; internal set; }
 		public static bool isMobilePlatform => false;
 		public static void LoadLevel(int index) => Engine.s_level = index;
 		public static void CaptureScreenshot(string filename) =>
@@ -20,14 +19,10 @@ namespace UnityEngine {
 		internal static HashSet<string> s_keys = new HashSet<string>();
 		internal static float s_mouseX, s_mouseY;
 		internal static GameObject s_downOn, s_upOn;
-		internal static bool s_down, s_up;
-		internal static void Clear() { s_keys.Clear(); s_mouseX = s_mouseY = 0; s_downOn = s_upOn = null; s_down = s_up = false; }
+		internal static void Clear() { s_keys.Clear(); s_mouseX = s_mouseY = 0; s_downOn = s_upOn = null; }
 		public static bool GetKeyDown(string name) => s_keys.Contains(name);
-		public static bool GetKey(string name) => s_keys.Contains(name);
 		public static float GetAxis(string axisName) =>
 			axisName.Equals("mouse x", StringComparison.OrdinalIgnoreCase) ? s_mouseX : axisName.Equals("mouse y", StringComparison.OrdinalIgnoreCase) ? s_mouseY : 0;
-		public static bool GetMouseButtonDown(int button) => button == 0 && s_down;
-		public static bool GetMouseButtonUp(int button) => button == 0 && s_up;
 	}
 
 	public struct Resolution {
@@ -39,8 +34,7 @@ namespace UnityEngine {
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
 		public static bool fullScreen { get; set; } = true;
-		public static Resolution[] resolutions { get; set; } = { new Resolution { width = 1920, height = 1080 } };
-		public static Resolution currentResolution => new Resolution { width = width, height = height };
+		public static Resolution[] resolutions { get; } = { new Resolution { width = 1920, height = 1080 } };
 		public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
 	}
 
@@ -55,21 +49,18 @@ namespace UnityEngine {
 				var p = line.Split(' ');
 				if (p.Length != 3) continue;
 				string k = Uri.UnescapeDataString(p[1]), v = Uri.UnescapeDataString(p[2]);
-				s_prefs[k] = p[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture) : p[0] == "f" ? float.Parse(v, CultureInfo.InvariantCulture) : (object)v;
+				s_prefs[k] = p[0] == "i" ? int.Parse(v, CultureInfo.InvariantCulture) : (object)v;
 			}
 		}
 		public static void Save() => File.WriteAllLines(FilePath, s_prefs.Select(e =>
-			(e.Value is int ? "i " : e.Value is float ? "f " : "s ") + Uri.EscapeDataString(e.Key) + " " +
+			(e.Value is int ? "i " : "s ") + Uri.EscapeDataString(e.Key) + " " +
 			Uri.EscapeDataString(Convert.ToString(e.Value, CultureInfo.InvariantCulture))));
 		public static void SetInt(string key, int value) => s_prefs[key] = value;
-		public static void SetFloat(string key, float value) => s_prefs[key] = value;
 		public static void SetString(string key, string value) => s_prefs[key] = value;
 		public static int GetInt(string key, int defaultValue = 0) => s_prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-		public static float GetFloat(string key, float defaultValue = 0) => s_prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => s_prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 		public static bool HasKey(string key) => s_prefs.ContainsKey(key);
 		public static void DeleteKey(string key) => s_prefs.Remove(key);
-		public static void DeleteAll() => s_prefs.Clear();
 	}
 
 	public static class Resources {
@@ -77,7 +68,6 @@ namespace UnityEngine {
 		static Object As(Object o, Type type) =>
 			type.IsInstanceOfType(o) ? o : o is GameObject g && typeof(Component).IsAssignableFrom(type) ? g.GetComponent(type) : null;
 		public static T Load<T>(string path) where T : Object => s_assets.TryGetValue(path, out var o) ? As(o, typeof(T)) as T : null;
-		public static Object Load(string path) => s_assets.TryGetValue(path, out var o) ? o : null;
 		public static T[] LoadAll<T>(string path) where T : Object =>
 			s_assets.Where(e => e.Key.StartsWith(path == "" ? "" : path.TrimEnd('/') + "/")).Select(e => As(e.Value, typeof(T)) as T).Where(o => o != null).ToArray();
 		public static void UnloadAsset(Object assetToUnload) { }
@@ -103,11 +93,7 @@ namespace UnityEngine {
 	public class AudioSource : Behaviour {
 		public AudioClip clip { get; set; }
 		public float pitch { get; set; } = 1;
-		public float volume { get; set; } = 1;
-		public bool loop { get; set; }
-		public bool isPlaying => false;
 		public void Play() { }
-		public void Stop() { }
 		public void PlayOneShot(AudioClip clip) { }
 	}
 
@@ -141,7 +127,7 @@ namespace UnityEngine {
 	public class TerrainData : Object {
 		float[,] m_heights = new float[33, 33];
 		float[,,] m_alpha = new float[16, 16, 0];
-		public Vector3 size { get; set; } = new Vector3(2000, 600, 2000);
+		public Vector3 size { get; } = new Vector3(2000, 600, 2000);
 		public int heightmapResolution { get => m_heights.GetLength(0); set => m_heights = new float[value, value]; }
 		public int heightmapWidth => m_heights.GetLength(1);
 		public int heightmapHeight => m_heights.GetLength(0);

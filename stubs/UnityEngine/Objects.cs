@@ -7,11 +7,8 @@ using System.Linq;
 #pragma warning disable 660, 661
 namespace UnityEngine {
 	public class Object {
-		static int s_nextId;
-		internal int m_id = ++s_nextId;
 		internal bool m_destroyed;
 		public virtual string name { get; set; } = "";
-		public int GetInstanceID() => m_id;
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 
 		public static bool operator ==(Object a, Object b) {
@@ -22,10 +19,9 @@ namespace UnityEngine {
 		public static implicit operator bool(Object o) => o != null;
 
 		public static void Destroy(Object obj) { if ((object)obj != null) Engine.s_destroy.Add(obj); }
-		public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 		public static Object Instantiate(Object original) => Engine.Clone(original, null, null);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, position, rotation);
-		internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o.m_id = ++s_nextId; return o; }
+		internal Object ShallowCopy() => (Object)MemberwiseClone();
 
 		public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object =>
@@ -48,7 +44,6 @@ namespace UnityEngine {
 		}
 
 		public Transform transform => m_transform;
-		public bool activeSelf => m_active;
 		public bool activeInHierarchy => m_active && (m_transform.m_parent == null || m_transform.m_parent.m_go.activeInHierarchy);
 		public void SetActive(bool value) {
 			if (value == m_active) return;
@@ -104,7 +99,6 @@ namespace UnityEngine {
 		public AudioSource audio => GetComponent<AudioSource>();
 		public Camera camera => GetComponent<Camera>();
 		public T GetComponent<T>() => m_go.GetComponent<T>();
-		public Component GetComponent(Type type) => m_go.GetComponent(type);
 		public T[] GetComponents<T>() => m_go.GetComponents<T>();
 		public T GetComponentInChildren<T>() => m_go.GetComponentInChildren<T>();
 		public T[] GetComponentsInChildren<T>() => m_go.GetComponentsInChildren<T>();
@@ -136,7 +130,6 @@ namespace UnityEngine {
 			if (!c.m_done) Engine.s_routines.Add(c);
 			return c;
 		}
-		public void StopAllCoroutines() { foreach (var c in Engine.s_routines) if (c.m_owner == this) c.m_done = true; }
 		public static void print(object message) => Debug.Log(message);
 	}
 

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine API: raycasts against mesh colliders, and rigidbodies that fall under gravity.
 namespace UnityEngine {
 	public struct RaycastHit {
-		public Vector3 point, normal;
+		public Vector3 point;
 		public float distance;
 		public Collider collider;
 		public Transform transform => collider == null ? null : collider.transform;
@@ -23,7 +23,6 @@ namespace UnityEngine {
 	public class Collider : Component {
 		public bool enabled { get; set; } = true;
 		internal virtual Mesh shape => null;
-		public Bounds bounds => Engine.WorldBounds(transform, shape);
 
 		// Tests the front faces of the mesh in local space: the map is affine, so the ray parameter is the world distance.
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
@@ -52,8 +51,7 @@ namespace UnityEngine {
 				if (dist >= 0 && dist <= best) { best = dist; hit = i; }
 			}
 			if (hit < 0) return false;
-			Vector3 wa = t.TransformPoint(v[tri[hit]]), wb = t.TransformPoint(v[tri[hit + 1]]), wc = t.TransformPoint(v[tri[hit + 2]]);
-			hitInfo = new RaycastHit { point = ray.origin + ray.direction * best, distance = best, normal = Vector3.Cross(wb - wa, wc - wa).normalized, collider = this };
+			hitInfo = new RaycastHit { point = ray.origin + ray.direction * best, distance = best, collider = this };
 			return true;
 		}
 
@@ -80,8 +78,7 @@ namespace UnityEngine {
 
 	public class Rigidbody : Component {
 		public Vector3 velocity { get; set; }
-		public bool useGravity { get; set; } = true;
-		public void AddForce(Vector3 force) => velocity += force;
+		public bool useGravity { get; } = true;
 		public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) {
 			var d = transform.position - explosionPosition;
 			float dist = d.magnitude;

@@ -88,13 +88,8 @@ namespace UnityEngine {
 	public class MeshRenderer : Renderer { }
 
 	public class SkinnedMeshRenderer : Renderer {
-		float[] m_weights = new float[0];
 		public Mesh sharedMesh { get; set; }
-		public void SetBlendShapeWeight(int index, float value) {
-			if (index >= m_weights.Length) Array.Resize(ref m_weights, index + 1);
-			m_weights[index] = value;
-		}
-		public float GetBlendShapeWeight(int index) => index < m_weights.Length ? m_weights[index] : 0;
+		public void SetBlendShapeWeight(int index, float value) { }
 	}
 
 	public class Shader : Object {
@@ -247,27 +242,13 @@ namespace UnityEngine {
 	}
 
 	public class Camera : Behaviour {
-		float m_aspect;
 		public Color backgroundColor { get; set; }
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5;
-		public float fieldOfView { get; set; } = 60;
-		public float nearClipPlane { get; set; } = 0.3f;
+		public float fieldOfView { get; } = 60;
 		public float farClipPlane { get; set; } = 1000;
-		public float aspect { get => m_aspect > 0 ? m_aspect : (float)Screen.width / Screen.height; set => m_aspect = value; }
+		public float aspect => (float)Screen.width / Screen.height;
 		public RenderTexture targetTexture { get; set; }
-		public static Camera main {
-			get {
-				Camera first = null;
-				foreach (var g in Engine.s_scene) {
-					var c = g.GetComponent<Camera>();
-					if (c == null || !c.enabled || !g.activeInHierarchy) continue;
-					if (g.name == "Main Camera") return c;
-					first = first ?? c;
-				}
-				return first;
-			}
-		}
 		public void Render() { if (targetTexture != null) Array.Fill(targetTexture.m_pixels, backgroundColor); }
 
 		float HalfHeight(float z) => orthographic ? orthographicSize : z * (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
@@ -275,23 +256,14 @@ namespace UnityEngine {
 			float hh = HalfHeight(v.z), hw = hh * aspect;
 			return transform.position + transform.rotation * new Vector3((v.x * 2 - 1) * hw, (v.y * 2 - 1) * hh, v.z);
 		}
-		public Vector3 WorldToViewportPoint(Vector3 p) {
-			var l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-			float hh = HalfHeight(l.z), hw = hh * aspect;
-			return new Vector3(l.x / hw / 2 + 0.5f, l.y / hh / 2 + 0.5f, l.z);
-		}
 	}
 
-	public class Light : Behaviour {
-		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1;
-	}
+	public class Light : Behaviour { }
 
 	public static class RenderSettings {
-		public static bool fog { get; set; }
-		public static Color fogColor { get; set; } = Color.gray;
+		public static bool fog { get; }
+		public static Color fogColor { get; } = Color.gray;
 		public static float fogDensity { get; set; } = 0.01f;
-		public static Color ambientLight { get; set; } = Color.gray;
 	}
 
 	public class Font : Object { }

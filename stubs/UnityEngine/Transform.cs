@@ -11,9 +11,6 @@ namespace UnityEngine {
 		internal Transform() { }
 
 		public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
-		public int childCount => m_children.Count;
-		public Transform GetChild(int index) => m_children[index];
-		public Transform root => m_parent == null ? this : m_parent.root;
 		public Transform Find(string name) {
 			var t = this;
 			foreach (var part in name.Split('/')) {
@@ -41,7 +38,6 @@ namespace UnityEngine {
 		public Vector3 localPosition { get => m_pos; set => m_pos = value; }
 		public Quaternion localRotation { get => m_rot; set => m_rot = value; }
 		public Vector3 localScale { get => m_scale; set => m_scale = value; }
-		public Vector3 localEulerAngles { get => m_rot.eulerAngles; set => m_rot = Quaternion.Euler(value); }
 		public Vector3 position {
 			get => m_parent == null ? m_pos : m_parent.TransformPoint(m_pos);
 			set => m_pos = m_parent == null ? value : m_parent.InverseTransformPoint(value);
@@ -50,11 +46,8 @@ namespace UnityEngine {
 			get => m_parent == null ? m_rot : m_parent.rotation * m_rot;
 			set => m_rot = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
 		}
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => m_parent == null ? m_scale : Vector3.Scale(m_parent.lossyScale, m_scale);
-		public Vector3 forward => rotation * Vector3.forward;
 		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
 
 		public Vector3 TransformPoint(Vector3 p) {
 			for (var t = this; t != null; t = t.m_parent) p = t.m_pos + t.m_rot * Vector3.Scale(t.m_scale, p);
@@ -65,7 +58,6 @@ namespace UnityEngine {
 			return Div(Quaternion.Inverse(m_rot) * (p - m_pos), m_scale);
 		}
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 		public void LookAt(Vector3 worldPosition) {
 			var d = worldPosition - position;
 			if (d != Vector3.zero) rotation = Quaternion.LookRotation(d);
