@@ -10,30 +10,15 @@ public class DebrisTests {
 
 	static SpaceDebris[] All() { return UnityEngine.Object.FindObjectsOfType<SpaceDebris>(); }
 
-	static void Play(Action<string> test) {
-		string dir = Path.Combine(Path.GetTempPath(), "mountain-" + Guid.NewGuid());
-		TextWriter stderr = Console.Error, errors = new StringWriter();
-		Console.SetError(errors);
-		try {
-			Game.Start(dir, 1);
-			test(dir);
-			Assert.Equal("", errors.ToString());
-		} finally {
-			Console.SetError(stderr);
-			Directory.Delete(dir, true);
-		}
-	}
-
 	static SpaceDebris RunUntil(Func<SpaceDebris, bool> found) {
 		SpaceDebris debris = null;
-		for (float end = Game.time + 60; !(debris = All().FirstOrDefault(found)) && Game.time < end;) Game.Run(step);
-		Assert.True(debris, "no such debris in 60 s");
+		Play.Until(() => debris = All().FirstOrDefault(found), 60);
 		return debris;
 	}
 
 	[Fact]
 	public void DebrisImpactsKillsFloraUnderItIsUprootedSteeredReleasedBurnsOnTheForcefieldAndIsDestroyed() {
-		Play(dir => {
+		Play.Game(dir => {
 			Game.Run(15);
 			SaveGame.MuchDebris = true;
 			var debris = RunUntil(d => d.parentId == 0);
@@ -79,8 +64,7 @@ public class DebrisTests {
 			var next = RunUntil(d => d.id > last);
 			SpaceDebris burnt = null;
 			EventManager.instance.AddListener<SpaceDebrisDestroyed>(e => { if (e.debris == next) burnt = next; });
-			for (float end = Game.time + 60; !burnt && Game.time < end;) Game.Run(step);
-			Assert.True(burnt);
+			Play.Until(() => burnt, 60);
 			Assert.InRange(next.transform.position.magnitude, 480, 501);
 			Assert.Equal(-1, next.parentId);
 
@@ -93,7 +77,7 @@ public class DebrisTests {
 
 	[Fact]
 	public void ExtinctionBlocksSavingUntilMountainSavedShowsTheSurvivedMessage() {
-		Play(dir => {
+		Play.Game(dir => {
 			string save = Path.Combine(dir, "sdfuguio.sav");
 			Game.Run(1);
 			EventManager.instance.QueueEvent(new ExtinctionBegan());

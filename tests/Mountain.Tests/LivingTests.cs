@@ -1,34 +1,25 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // Seasons, weather, snow and flora life, played from the start with a short cycle.
 public class LivingTests {
-	static void Play(float cycleMinutes, Action test) {
-		string dir = Path.Combine(Path.GetTempPath(), "mountain-" + Guid.NewGuid());
-		TextWriter stderr = Console.Error, errors = new StringWriter();
-		Console.SetError(errors);
-		try {
-			Game.Start(dir, 1);
-			Game.Run(EngineHost.step);
-			Seasons.instance.LengthOfCycleInMinutes = cycleMinutes;
-			test();
-			Assert.Equal("", errors.ToString());
-		} finally {
-			Quality.flora = QualityLevel.Medium;
-			Console.SetError(stderr);
-			Directory.Delete(dir, true);
-		}
+	static void Live(float cycleMinutes, Action test) {
+		Play.Game(dir => {
+			try {
+				Game.Run(EngineHost.step);
+				Seasons.instance.LengthOfCycleInMinutes = cycleMinutes;
+				test();
+			} finally {
+				Quality.flora = QualityLevel.Medium;
+			}
+		});
 	}
 
 	static void RunUntil(Func<bool> done, Action eachFrame = null) {
-		for (float end = Game.time + 120; !done(); eachFrame?.Invoke()) {
-			Assert.True(Game.time < end, "timed out");
-			Game.Run(EngineHost.step);
-		}
+		Play.Until(() => { eachFrame?.Invoke(); return done(); }, 120);
 	}
 
 	static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType<T>(); }
@@ -46,7 +37,7 @@ public class LivingTests {
 
 	[Fact]
 	public void SeasonsTurnInOrderSnowFallsInWinterAndMeltsAndLeavesChangeColour() {
-		Play(0.5f, () => {
+		Live(0.5f, () => {
 			var seasons = Seasons.instance;
 			var mountain = MountainMeshMangler.instance;
 			var changes = new List<string>();
@@ -74,7 +65,7 @@ public class LivingTests {
 
 	[Fact]
 	public void FloraGrowsSeedsOnceASummerDiesIsRemovedAndReseedsBelowTen() {
-		Play(0.25f, () => {
+		Live(0.25f, () => {
 			var seasons = Seasons.instance;
 			var flora = FloraManager.instance;
 			RunUntil(() => seasons.current == Season.Winter); // placing is done
@@ -106,7 +97,7 @@ public class LivingTests {
 
 	[Fact]
 	public void FloraQualityMovesTheLimits() {
-		Play(0.5f, () => {
+		Live(0.5f, () => {
 			RunUntil(() => MountainMeshMangler.instance.generated);
 			Quality.flora = QualityLevel.Low;
 			Game.Run(20);

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -8,11 +7,7 @@ using Xunit;
 public class NewMountainTests {
 	[Fact]
 	public void NewMountainPlaysTheIntroGeneratesPlacesFloraAndSaves() {
-		string dir = Path.Combine(Path.GetTempPath(), "mountain-" + Guid.NewGuid());
-		TextWriter stderr = Console.Error, errors = new StringWriter();
-		Console.SetError(errors);
-		try {
-			Game.Start(dir, 1);
+		Play.Game(dir => {
 			var generation = UnityEngine.Object.FindObjectOfType<MountainGeneration>();
 			var states = new List<MountainGeneration.State>();
 			var messages = new List<string>();
@@ -47,10 +42,6 @@ public class NewMountainTests {
 			Assert.All(placed, t => Assert.True(b.Contains(t.position), t.name + " at " + t.position));
 
 			Assert.All(new[] { "grmbusosdl.sav", "dhfugqoeofig.sav", "Heightmap.png" }, f => Assert.True(File.Exists(Path.Combine(dir, f)), f));
-			Assert.Equal("", errors.ToString());
-		} finally {
-			Console.SetError(stderr);
-			Directory.Delete(dir, true);
-		}
+		});
 	}
 }

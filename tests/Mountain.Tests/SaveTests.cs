@@ -6,21 +6,10 @@ using UnityEngine;
 using Xunit;
 
 // Saves made in one run, resumed from the start in the next on the same data folder.
-public class SaveTests : IDisposable {
+public class SaveTests {
 	static readonly float step = EngineHost.step;
-	string m_dir = Path.Combine(Path.GetTempPath(), "mountain-" + Guid.NewGuid());
-	TextWriter m_stderr = Console.Error;
-	StringWriter m_errors = new StringWriter();
+	string m_dir;
 	List<string> m_raised = new List<string>();
-
-	public SaveTests() {
-		Console.SetError(m_errors);
-	}
-
-	public void Dispose() {
-		Console.SetError(m_stderr);
-		Directory.Delete(m_dir, true);
-	}
 
 	bool Saved(string file) { return File.Exists(Path.Combine(m_dir, file)); }
 
@@ -29,11 +18,6 @@ public class SaveTests : IDisposable {
 		EventManager.instance.AddListener<ToggleDevsOnly>(e => m_raised.Add("devs"));
 		EventManager.instance.AddListener<UnlockKeys>(e => m_raised.Add("keys"));
 		EventManager.instance.AddListener<HadAThought>(e => m_raised.Add(e.type.ToString()));
-	}
-
-	static void RunWhile(Func<bool> busy) {
-		for (float end = Game.time + 40; busy() && Game.time < end;) Game.Run(step);
-		Assert.False(busy());
 	}
 
 	static Vector3[] Mesh() { return MountainMeshMangler.instance.MountainTop.mesh.vertices; }
@@ -52,107 +36,116 @@ public class SaveTests : IDisposable {
 
 	[Fact]
 	public void AutosaveResumesMeshFloraDebrisSeasonFlagsQualityAndResolution() {
-		Start(1);
-		Game.Run(20);
-		Assert.Equal(666, Screen.width);
-		SaveGame.Resolution = GameResolution.Large;
-		SaveGame.MuchDebris = true;
-		SaveGame.ThinkingAllowed = false;
-		SaveGame.DevMenu = SaveGame.UnlockedKeys = true;
-		Quality.preset = QualityPreset.One;
-		Quality.flora = QualityLevel.High;
-		RunWhile(() => !Saved("sdfuguio.sav"));
-		Vector3[] mesh = Mesh();
-		string[] placed = Placed(), debris = Debris();
-		float time = Seasons.instance.time;
-		Assert.NotEmpty(debris);
+		Play.In(dir => {
+			m_dir = dir;
+			Start(1);
+			Game.Run(20);
+			Assert.Equal(666, Screen.width);
+			SaveGame.Resolution = GameResolution.Large;
+			SaveGame.MuchDebris = true;
+			SaveGame.ThinkingAllowed = false;
+			SaveGame.DevMenu = SaveGame.UnlockedKeys = true;
+			Quality.preset = QualityPreset.One;
+			Quality.flora = QualityLevel.High;
+			Play.Until(() => Saved("sdfuguio.sav"), 40);
+			Vector3[] mesh = Mesh();
+			string[] placed = Placed(), debris = Debris();
+			float time = Seasons.instance.time;
+			Assert.NotEmpty(debris);
 
-		// Quit (the engine writes PlayerPrefs then) and start again with a fresh process's screen and settings.
-		PlayerPrefs.Save();
-		Screen.SetResolution(1920, 1080, true);
-		SaveGame.ThinkingAllowed = true;
-		SaveGame.DevMenu = SaveGame.UnlockedKeys = false;
-		Quality.preset = QualityPreset.Four;
-		m_raised.Clear();
-		Start(2);
-		Assert.Equal((999, 999, false), (Screen.width, Screen.height, Screen.fullScreen));
-		Game.Run(step);
-		RunWhile(() => SpaceDebrisManager.instance.IsLoading);
-		Assert.Equal(debris, Debris());
-		Assert.Equal(time, Seasons.instance.time);
-		RunWhile(() => SaveGame.IsLoading);
-		Assert.Equal(time, Seasons.instance.time);
-		Assert.Equal(mesh, Mesh());
-		Assert.Equal(placed, Placed());
-		Game.Run(1);
-		Assert.Equal(new[] { "devs", "keys", "Greeting" }, m_raised);
-		Assert.Equal((false, true, true, false), (SaveGame.ThinkingAllowed, SaveGame.DevMenu, SaveGame.UnlockedKeys, SaveGame.MuchDebris));
-		Assert.Equal((QualityPreset.One, QualityLevel.High, QualityLevel.Low), (Quality.preset, Quality.flora, Quality.textures));
-		Assert.Equal("", m_errors.ToString());
+			// Quit (the engine writes PlayerPrefs then) and start again with a fresh process's screen and settings.
+			PlayerPrefs.Save();
+			Screen.SetResolution(1920, 1080, true);
+			SaveGame.ThinkingAllowed = true;
+			SaveGame.DevMenu = SaveGame.UnlockedKeys = false;
+			Quality.preset = QualityPreset.Four;
+			m_raised.Clear();
+			Start(2);
+			Assert.Equal((999, 999, false), (Screen.width, Screen.height, Screen.fullScreen));
+			Game.Run(step);
+			Play.Until(() => !SpaceDebrisManager.instance.IsLoading, 40);
+			Assert.Equal(debris, Debris());
+			Assert.Equal(time, Seasons.instance.time);
+			Play.Until(() => !SaveGame.IsLoading, 40);
+			Assert.Equal(time, Seasons.instance.time);
+			Assert.Equal(mesh, Mesh());
+			Assert.Equal(placed, Placed());
+			Game.Run(1);
+			Assert.Equal(new[] { "devs", "keys", "Greeting" }, m_raised);
+			Assert.Equal((false, true, true, false), (SaveGame.ThinkingAllowed, SaveGame.DevMenu, SaveGame.UnlockedKeys, SaveGame.MuchDebris));
+			Assert.Equal((QualityPreset.One, QualityLevel.High, QualityLevel.Low), (Quality.preset, Quality.flora, Quality.textures));
+		});
 	}
 
 	[Fact]
 	public void LegacySaveResumesAndTheNextSaveMigratesIt() {
-		Start(1);
-		Game.Run(20);
-		// A legacy game's save: what SaveGame.Save's legacy branch and the legacy flag setters write, and no other file.
-		string greeted = Thoughts.HaveOne(ThoughtType.Greeting);
-		Thoughts.Save();
-		LevelSerializer.SerializeLevelToFile("Mountain.sav");
-		PlayerPrefs.SetInt("DevMenu", 1);
-		PlayerPrefs.SetInt("ThinkingAllowed", 0);
-		PlayerPrefs.Save();
-		foreach (string file in Directory.GetFiles(m_dir).Where(f => !f.EndsWith("Mountain.sav") && !f.EndsWith("PlayerPrefs.txt"))) File.Delete(file);
-		Vector3[] mesh = Mesh();
-		string[] placed = Placed();
-		float time = Seasons.instance.time;
+		Play.In(dir => {
+			m_dir = dir;
+			Start(1);
+			Game.Run(20);
+			// A legacy game's save: what SaveGame.Save's legacy branch and the legacy flag setters write, and no other file.
+			string greeted = Thoughts.HaveOne(ThoughtType.Greeting);
+			Thoughts.Save();
+			LevelSerializer.SerializeLevelToFile("Mountain.sav");
+			PlayerPrefs.SetInt("DevMenu", 1);
+			PlayerPrefs.SetInt("ThinkingAllowed", 0);
+			PlayerPrefs.Save();
+			foreach (string file in Directory.GetFiles(m_dir).Where(f => !f.EndsWith("Mountain.sav") && !f.EndsWith("PlayerPrefs.txt"))) File.Delete(file);
+			Vector3[] mesh = Mesh();
+			string[] placed = Placed();
+			float time = Seasons.instance.time;
 
-		SaveGame.DevMenu = false;
-		SaveGame.ThinkingAllowed = true;
-		Thoughts.Reset();
-		m_raised.Clear();
-		Start(2);
-		Game.Run(2 * step);
-		Assert.False(SaveGame.IsLoading);
-		Assert.Equal(time, Seasons.instance.time);
-		Assert.Equal(mesh, Mesh());
-		Assert.Equal(placed, Placed());
-		Assert.Equal((true, false), (SaveGame.DevMenu, SaveGame.ThinkingAllowed));
-		Game.Run(1);
-		Assert.Equal(new[] { "devs", "Greeting" }, m_raised);
-		Assert.NotEqual(greeted.ToUpper(), Game.message);
+			SaveGame.DevMenu = false;
+			SaveGame.ThinkingAllowed = true;
+			Thoughts.Reset();
+			m_raised.Clear();
+			Start(2);
+			Game.Run(2 * step);
+			Assert.False(SaveGame.IsLoading);
+			Assert.Equal(time, Seasons.instance.time);
+			Assert.Equal(mesh, Mesh());
+			Assert.Equal(placed, Placed());
+			Assert.Equal((true, false), (SaveGame.DevMenu, SaveGame.ThinkingAllowed));
+			Game.Run(1);
+			Assert.Equal(new[] { "devs", "Greeting" }, m_raised);
+			Assert.NotEqual(greeted.ToUpper(), Game.message);
 
-		// The legacy resume's first autosave comes 15 s in.
-		RunWhile(() => !Saved("sdfuguio.sav"));
-		Assert.False(Saved("Mountain.sav"));
-		Assert.False(PlayerPrefs.HasKey("Thoughts"));
-		Assert.True(Saved("grmbusosdl.sav") && Saved("dhfugqoeofig.sav"));
-		placed = Placed();
-		Start(3);
-		Game.Run(step);
-		RunWhile(() => SaveGame.IsLoading);
-		Assert.Equal(mesh, Mesh());
-		Assert.Equal(placed, Placed());
-		Assert.Equal("", m_errors.ToString());
+			// The legacy resume's first autosave comes 15 s in.
+			Play.Until(() => Saved("sdfuguio.sav"), 40);
+			Assert.False(Saved("Mountain.sav"));
+			Assert.False(PlayerPrefs.HasKey("Thoughts"));
+			Assert.True(Saved("grmbusosdl.sav") && Saved("dhfugqoeofig.sav"));
+			placed = Placed();
+			Start(3);
+			Game.Run(step);
+			Play.Until(() => !SaveGame.IsLoading, 40);
+			Assert.Equal(mesh, Mesh());
+			Assert.Equal(placed, Placed());
+		});
 	}
 
 	[Fact]
 	public void SaveWhoseStaticPartCannotRebuildTheMeshStartsANewGame() {
-		Start(1);
-		Game.Run(1);
-		// Saved while the mesh is still being generated: the static save's mesh arrays are null.
-		SaveGame.Save();
-		MountainMeshMangler.instance.SaveStatic();
-		SaveGame.DevMenu = true;
+		Play.In(dir => {
+			m_dir = dir;
+			Start(1);
+			Game.Run(1);
+			// Saved while the mesh is still being generated: the static save's mesh arrays are null.
+			SaveGame.Save();
+			MountainMeshMangler.instance.SaveStatic();
+			SaveGame.DevMenu = true;
 
-		Start(2);
-		var resumed = UnityEngine.Object.FindObjectOfType<MountainGeneration>();
-		Game.Run(step);
-		Assert.False(Saved("sdfuguio.sav"));
-		Assert.False(SaveGame.DevMenu);
-		Assert.True(resumed == null);
-		Game.Run(2);
-		Assert.Equal("YOU ARE NOW BEING GENERATED.", Game.message);
-		RunWhile(() => !MountainMeshMangler.instance.generated);
+			// This resume reports the unreadable save on stderr; that is not checked.
+			Console.SetError(TextWriter.Null);
+			Start(2);
+			var resumed = UnityEngine.Object.FindObjectOfType<MountainGeneration>();
+			Game.Run(step);
+			Assert.False(Saved("sdfuguio.sav"));
+			Assert.False(SaveGame.DevMenu);
+			Assert.True(resumed == null);
+			Game.Run(2);
+			Assert.Equal("YOU ARE NOW BEING GENERATED.", Game.message);
+			Play.Until(() => MountainMeshMangler.instance.generated, 40);
+		});
 	}
 }

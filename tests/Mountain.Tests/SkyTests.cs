@@ -1,26 +1,9 @@
-using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class SkyTests {
-	// Plays body in a new game from the start, in a fresh data folder; nothing may log an error.
-	static void Play(Action body) {
-		string dir = Path.Combine(Path.GetTempPath(), "mountain-" + Guid.NewGuid());
-		TextWriter stderr = Console.Error, errors = new StringWriter();
-		Console.SetError(errors);
-		try {
-			Game.Start(dir, 1);
-			body();
-			Assert.Equal("", errors.ToString());
-		} finally {
-			Console.SetError(stderr);
-			Directory.Delete(dir, true);
-		}
-	}
-
 	static CumulusCloudLayer[] Layers(SilverLiningWithTOD clouds) {
 		var f = typeof(SilverLiningWithTOD).GetField("cumulusClouds", BindingFlags.NonPublic | BindingFlags.Instance);
 		return ((CumulusCloudLayer[])f.GetValue(clouds)).Where(l => l != null).ToArray();
@@ -28,7 +11,7 @@ public class SkyTests {
 
 	[Fact]
 	public void CloudsFollowCoverageSkyTimeWindAndFadeWhileTheCameraShakes() {
-		Play(() => {
+		Play.Game(dir => {
 			var clouds = UnityEngine.Object.FindObjectOfType<SilverLiningWithTOD>();
 			// The clouds wait for the mountain to be generated.
 			Game.Run(4);
@@ -60,7 +43,7 @@ public class SkyTests {
 
 	[Fact]
 	public void TerrainGeneratorRaisesNoisyErodedHeightsFlattensEdgesAndTextures() {
-		Play(() => {
+		Play.Game(dir => {
 			Game.Run(EngineHost.step);
 			var gen = UnityEngine.Object.FindObjectOfType<MountainGenerator>();
 			var data = gen.GetComponent<Terrain>().terrainData;
@@ -88,7 +71,7 @@ public class SkyTests {
 
 	[Fact]
 	public void HistoryNamesTheNewestChangeAndClicksUndoNewestFirst() {
-		Play(() => {
+		Play.Game(dir => {
 			Game.Run(EngineHost.step);
 			var history = GameObject.Find("CoverArtHistory");
 			var label = history.GetComponent<DynamicText>();
