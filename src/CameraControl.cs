@@ -6,13 +6,9 @@ using System.IO;
 /// still; Shake jolts it about for a second.
 /// </summary>
 public class CameraControl : MonoBehaviour {
-	const float shakeSeconds = 1f;
+	const float shakeSeconds = 1f, distance = 450f, height = 150f, degreesPerSecond = 3f;
 
 	public static CameraControl instance { get; private set; }
-
-	public float Distance = 450f;
-	public float Height = 150f;
-	public float DegreesPerSecond = 3f;
 
 	// Holds the camera still while true.
 	public bool overriden;
@@ -43,14 +39,14 @@ public class CameraControl : MonoBehaviour {
 	}
 
 	void Update() {
-		if (!overriden) m_angle = (m_angle + DegreesPerSecond * Time.deltaTime) % 360f;
-		Vector3 position = Quaternion.AngleAxis(m_angle, Vector3.up) * new Vector3(0, Height, -Distance);
+		if (!overriden) m_angle = (m_angle + degreesPerSecond * Time.deltaTime) % 360f;
+		Vector3 position = Quaternion.AngleAxis(m_angle, Vector3.up) * new Vector3(0, height, -distance);
 		CoolStuff.isShaking = m_shakeLeft > 0;
 		if (CoolStuff.isShaking) {
 			m_shakeLeft -= Time.deltaTime;
 			position += Random.insideUnitSphere * m_shakeAmount * (m_shakeLeft / shakeSeconds);
 		}
 		transform.position = position;
-		transform.LookAt(new Vector3(0, Height / 3, 0));
+		transform.LookAt(new Vector3(0, height / 3, 0));
 	}
 }
