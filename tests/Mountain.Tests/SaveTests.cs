@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -85,6 +86,15 @@ public class SaveTests {
 			Game.Run(20);
 			// A legacy game's save: what SaveGame.Save's legacy branch and the legacy flag setters write, and no other file.
 			string greeted = Thoughts.HaveOne(ThoughtType.Greeting);
+			// A legacy game kept the colour noise as its three arrays, which the level file carries.
+			var mountain = MountainMeshMangler.instance;
+			Color[] noise = mountain.m_perlinForColor.GetPixels();
+			foreach (var (field, channel) in new[] { ("m_perlinForHue", 0), ("m_perlinForSat", 1), ("m_perlinForVal", 2) }) {
+				var a = new float[256, 256];
+				for (int u = 0; u < 256; u++)
+					for (int v = 0; v < 256; v++) a[u, v] = new[] { noise[v * 256 + u].r, noise[v * 256 + u].g, noise[v * 256 + u].b }[channel];
+				typeof(MountainMeshMangler).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mountain, a);
+			}
 			Thoughts.Save();
 			LevelSerializer.SerializeLevelToFile("Mountain.sav");
 			PlayerPrefs.SetInt("DevMenu", 1);
@@ -105,6 +115,7 @@ public class SaveTests {
 			Assert.Equal(time, Seasons.instance.time);
 			Assert.Equal(mesh, Mesh());
 			Assert.Equal(placed, Placed());
+			Assert.Equal(noise, MountainMeshMangler.instance.m_perlinForColor.GetPixels());
 			Assert.Equal((true, false), (SaveGame.DevMenu, SaveGame.ThinkingAllowed));
 			Game.Run(1);
 			Assert.Equal(new[] { "devs", "Greeting" }, m_raised);
@@ -121,6 +132,7 @@ public class SaveTests {
 			Play.Until(() => !SaveGame.IsLoading, 40);
 			Assert.Equal(mesh, Mesh());
 			Assert.Equal(placed, Placed());
+			Assert.Equal(noise, MountainMeshMangler.instance.m_perlinForColor.GetPixels());
 		});
 	}
 
