@@ -23,23 +23,32 @@ public static class BinaryExtensions {
 	}
 
 	public static void Write(this BinaryWriter w, Vector3[] a) {
-		w.Write(a == null ? -1 : a.Length);
-		if (a != null) foreach (var v in a) w.Write(v);
+		WriteArray(w, a, w.Write);
 	}
 
 	public static void Write(this BinaryWriter w, Vector2[] a) {
-		w.Write(a == null ? -1 : a.Length);
-		if (a != null) foreach (var v in a) w.Write(v);
+		WriteArray(w, a, w.Write);
 	}
 
 	public static void Write(this BinaryWriter w, int[] a) {
-		w.Write(a == null ? -1 : a.Length);
-		if (a != null) foreach (var v in a) w.Write(v);
+		WriteArray(w, a, w.Write);
 	}
 
 	public static void Write(this BinaryWriter w, Color[] a) {
+		WriteArray(w, a, w.Write);
+	}
+
+	static void WriteArray<T>(BinaryWriter w, T[] a, System.Action<T> write) {
 		w.Write(a == null ? -1 : a.Length);
-		if (a != null) foreach (var v in a) w.Write(v);
+		if (a != null) foreach (var v in a) write(v);
+	}
+
+	static T[] ReadArray<T>(BinaryReader r, System.Func<T> read) {
+		int n = r.ReadInt32();
+		if (n < 0) return null;
+		var a = new T[n];
+		for (int i = 0; i < n; i++) a[i] = read();
+		return a;
 	}
 
 	/// <summary>
@@ -74,35 +83,19 @@ public static class BinaryExtensions {
 	}
 
 	public static Vector3[] ReadVector3Array(this BinaryReader r) {
-		int n = r.ReadInt32();
-		if (n < 0) return null;
-		var a = new Vector3[n];
-		for (int i = 0; i < n; i++) a[i] = r.ReadVector3();
-		return a;
+		return ReadArray(r, r.ReadVector3);
 	}
 
 	public static Vector2[] ReadVector2Array(this BinaryReader r) {
-		int n = r.ReadInt32();
-		if (n < 0) return null;
-		var a = new Vector2[n];
-		for (int i = 0; i < n; i++) a[i] = r.ReadVector2();
-		return a;
+		return ReadArray(r, r.ReadVector2);
 	}
 
 	public static int[] ReadIntArray(this BinaryReader r) {
-		int n = r.ReadInt32();
-		if (n < 0) return null;
-		var a = new int[n];
-		for (int i = 0; i < n; i++) a[i] = r.ReadInt32();
-		return a;
+		return ReadArray(r, r.ReadInt32);
 	}
 
 	public static Color[] ReadColorArray(this BinaryReader r) {
-		int n = r.ReadInt32();
-		if (n < 0) return null;
-		var a = new Color[n];
-		for (int i = 0; i < n; i++) a[i] = r.ReadColor();
-		return a;
+		return ReadArray(r, r.ReadColor);
 	}
 
 	/// <summary>
