@@ -733,11 +733,11 @@ public class FloraManager : MonoBehaviour {
 		m_bPlacing = true;
 
 		var half = GridSize / 2.0f;
-		float x = Mountain.bounds.min.x;
+		float x = Mountain.bounds.min.x + GridSize;
 		float z = Mountain.bounds.min.z;
 		// Border cells are skipped so the neighbour lookups at gx±1 and gz±1 stay in range.
 		for(var gx = 1; gx < m_gridSizeX - 1; ++gx) {
-			z = Mountain.bounds.min.z;
+			z = Mountain.bounds.min.z + GridSize;
 			for(var gz = 1; gz < m_gridSizeZ - 1; ++gz) {
 
 				var tx = x - half + (half * 2.0f) * UnityEngine.Random.value;

@@ -313,7 +313,10 @@ public class MenuMain : MonoBehaviour {
 				// The state becomes Closed, but IsClosed is set only when the file check below
 				// succeeds.
 				if (m_bScreenshotInProgress) {
-					Application.CaptureScreenshot("Screenshot.png");
+					// An earlier capture is removed so the file check waits for this one. A desktop
+					// build writes a relative name to the working folder, so it gets the full path.
+					File.Delete(ScreenshotPath);
+					Application.CaptureScreenshot(Application.isMobilePlatform ? "Screenshot.png" : ScreenshotPath);
 					EventManager.instance.QueueEvent(new ScreenshotFlash());
 					// Waits at least 1 unscaled second before checking for the file.
 					m_screenShotWait = 1f;

@@ -11,8 +11,9 @@ namespace UnityEngine {
 		public static int targetFrameRate { get; set; } = -1;
 		public static bool isMobilePlatform => false;
 		public static void LoadLevel(int index) => Engine.s_level = index;
+		// As on a desktop build, a relative name is written to the working folder.
 		public static void CaptureScreenshot(string filename) =>
-			File.WriteAllBytes(Path.Combine(persistentDataPath, filename), new Texture2D(Screen.width, Screen.height).EncodeToPNG());
+			File.WriteAllBytes(filename, new Texture2D(Screen.width, Screen.height).EncodeToPNG());
 	}
 
 	public static class Input {

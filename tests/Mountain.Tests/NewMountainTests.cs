@@ -40,6 +40,9 @@ public class NewMountainTests {
 			Assert.Equal(flora.m_totalTrees + flora.m_totalPlants, UnityEngine.Object.FindObjectsOfType<SweetFlora>().Length);
 			Bounds b = mountain.bounds;
 			Assert.All(placed, t => Assert.True(b.Contains(t.position), t.name + " at " + t.position));
+			// A rock stands in the cell it blocks, not in the one before it.
+			var rocks = UnityEngine.Object.FindObjectsOfType<SweetRock>().Where(r => r.onTopOfMountain);
+			Assert.InRange(rocks.Average(r => (r.transform.position.x - b.min.x) / flora.GridSize - r.gridLocation.x), -0.5f, 0.5f);
 
 			Assert.All(new[] { "grmbusosdl.sav", "dhfugqoeofig.sav", "Heightmap.png" }, f => Assert.True(File.Exists(Path.Combine(dir, f)), f));
 		});

@@ -13,6 +13,7 @@ public class SkyTests {
 	public void CloudsFollowCoverageSkyTimeWindAndFadeWhileTheCameraShakes() {
 		Play.Game(dir => {
 			var clouds = UnityEngine.Object.FindObjectOfType<SilverLiningWithTOD>();
+			SpaceDebrisManager.instance.enabled = false; // no impact shakes the camera but the test's own
 			// The clouds wait for the mountain to be generated.
 			Game.Run(4);
 			var first = Layers(clouds).Single();
