@@ -205,7 +205,9 @@ public class FloraManager : MonoBehaviour {
 						var rock = GameObject.Instantiate(prefab) as SweetRock;
 						rock.Deserialize(reader);
 					} else {
+						// Its payload can't be skipped unread, so the rocks after it can't be read.
 						Debug.LogError("Unable to load " + prefabName + " from Resources!");
+						break;
 					}
 
 					// The pause spreads instantiation over frames. 200 rocks take at least 10
@@ -266,6 +268,7 @@ public class FloraManager : MonoBehaviour {
 							tree.Deserialize(reader);
 						} else {
 							Debug.LogError("Failed to load " + fabName + " from Resources!");
+							break;
 						}
 					} else if (fabName.StartsWith("Plant")) {
 						var prefab = Resources.Load<SweetPlant>("Plants/" + fabName);
@@ -274,7 +277,11 @@ public class FloraManager : MonoBehaviour {
 							plant.Deserialize(reader);
 						} else {
 							Debug.LogError("Failed to load " + fabName + " from Resources!");
+							break;
 						}
+					} else {
+						// The payload can't be skipped unread, so the flora after it can't be read.
+						break;
 					}
 
 					yield return new WaitForSeconds(0.05f);

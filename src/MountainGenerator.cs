@@ -33,7 +33,7 @@ public class MountainGenerator : MonoBehaviour {
                 float fx = (float)x / (float)terrainData.heightmapWidth;
                 float fy = (float)y / (float)terrainData.heightmapHeight;
                 // Grayscale is in 0 to 1, the range terrain heights use.
-                heights[x, y] = MountainBase.GetPixelBilinear(fx, fy).grayscale;
+                heights[y, x] = MountainBase.GetPixelBilinear(fx, fy).grayscale;
             }
         }
 
@@ -53,7 +53,7 @@ public class MountainGenerator : MonoBehaviour {
                 float fx = (float)x / (float)terrainData.heightmapWidth;
                 float fy = (float)y / (float)terrainData.heightmapHeight;
                 float scale = FlattenEdges.GetPixelBilinear(fx, fy).grayscale;
-                heights[x, y] *= scale;
+                heights[y, x] *= scale;
             }
         }
 

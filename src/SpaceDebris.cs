@@ -576,6 +576,10 @@ public class SpaceDebris : UnityEngine.MonoBehaviour {
 
 	private void Destroy() {
 		m_destroyListener.Detach();
+		// The impact effect was detached from this object, so it is destroyed on its own.
+		if (ImpactFX) {
+			UnityEngine.Object.Destroy(ImpactFX.gameObject);
+		}
 		UnityEngine.Object.Destroy(m_destroyThis);
 	}
 }
