@@ -241,7 +241,7 @@ public class FloraManager : MonoBehaviour {
 		writer.Write(floras.Count);
 
 		foreach(var flora in floras) {
-			var name = (flora as UnityEngine.Object).name.Replace("(Clone)", string.Empty);
+			var name = flora.name.Replace("(Clone)", string.Empty);
 			writer.Write(name);
 			flora.Serialize(writer);
 		}
@@ -322,10 +322,10 @@ public class FloraManager : MonoBehaviour {
 				m_totalPlants++;
 			}
 		} else {
-			Debug.LogError("Flora " + (flora as UnityEngine.Object).name + " tried to add with out of bounds grid location " + flora.gridLocation);
+			Debug.LogError("Flora " + flora.name + " tried to add with out of bounds grid location " + flora.gridLocation);
 		}
 
-		(flora as MonoBehaviour).transform.parent = m_transform;
+		flora.transform.parent = m_transform;
 	}
 
 	public void AddRock(SweetRock rock) {
@@ -336,14 +336,14 @@ public class FloraManager : MonoBehaviour {
 			var gridx = (int)rock.gridLocation.x;
 			var gridz = (int)rock.gridLocation.y;
 			if (gridx >= 0 && gridx < m_gridSizeX && gridz >= 0 && gridz < m_gridSizeZ) {
-				m_rocks[(int)rock.gridLocation.x, (int)rock.gridLocation.y] = rock;
+				m_rocks[gridx, gridz] = rock;
 				m_totalRocks++;
 			} else {
-				Debug.LogError("Tried to add rock " + (rock as UnityEngine.Object).name + " at out of bounds grid location " + rock.gridLocation);
+				Debug.LogError("Tried to add rock " + rock.name + " at out of bounds grid location " + rock.gridLocation);
 			}
 		}
 
-		(rock as MonoBehaviour).transform.parent = m_transform;
+		rock.transform.parent = m_transform;
 	}
 
 	public void AddDebris(SpaceDebris debris) {
@@ -474,8 +474,8 @@ public class FloraManager : MonoBehaviour {
 			return tree;
 		}
 
-		// The bool cast uses Unity's object test, so a destroyed rock counts as an empty cell.
-		if ((bool)m_rocks[gx, gz]) {
+		// Unity's object test counts a destroyed rock as an empty cell.
+		if (m_rocks[gx, gz]) {
 			return tree;
 		}
 
@@ -541,7 +541,7 @@ public class FloraManager : MonoBehaviour {
 			return plant;
 		}
 
-		if ((bool)m_rocks[gx, gz]) {
+		if (m_rocks[gx, gz]) {
 			return plant;
 		}
 
@@ -906,7 +906,7 @@ public class FloraManager : MonoBehaviour {
 			z = bounds.min.z;
 			for(var gz = 0; gz < m_gridSizeZ && m_totalTrees < maxTrees; ++gz) {
 
-				if ((bool)m_rocks[gx, gz] || (bool)m_trees[gx, gz]) {
+				if (m_rocks[gx, gz] || m_trees[gx, gz]) {
 					totalSkipped++;
 				} else {
 
@@ -997,7 +997,7 @@ public class FloraManager : MonoBehaviour {
 			// the next cell. Keep it there rather than at the end of the body.
 			for(var gz = 0; gz < m_gridSizeZ && m_totalPlants < m_maxPlants; ++gz, pz += GridSize) {
 
-				if ((bool)m_rocks[gx, gz] || (bool)m_plants[gx, gz]) {
+				if (m_rocks[gx, gz] || m_plants[gx, gz]) {
 				} else {
 
 					// Half of the free cells are skipped at random.
@@ -1008,7 +1008,7 @@ public class FloraManager : MonoBehaviour {
 					var tree = m_trees[gx, gz];
 
 					var chance = UnityEngine.Random.value;
-					var plant = null as PlantType;
+					PlantType plant = null;
 
 					for(var i = 0; i < PlantTypes.Length; ++i) {
 						if (chance < PlantTypes[i].ChanceToSee) {

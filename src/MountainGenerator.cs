@@ -30,8 +30,8 @@ public class MountainGenerator : MonoBehaviour {
 
         for (int x = 0; x < terrainData.heightmapWidth; x++) {
             for (int y = 0; y < terrainData.heightmapHeight; y++) {
-                float fx = (float)x / (float)terrainData.heightmapWidth;
-                float fy = (float)y / (float)terrainData.heightmapHeight;
+                float fx = (float)x / terrainData.heightmapWidth;
+                float fy = (float)y / terrainData.heightmapHeight;
                 // Grayscale is in 0 to 1, the range terrain heights use.
                 heights[y, x] = MountainBase.GetPixelBilinear(fx, fy).grayscale;
             }
@@ -50,8 +50,8 @@ public class MountainGenerator : MonoBehaviour {
 
         for (int x = 0; x < terrainData.heightmapWidth; x++) {
             for (int y = 0; y < terrainData.heightmapHeight; y++) {
-                float fx = (float)x / (float)terrainData.heightmapWidth;
-                float fy = (float)y / (float)terrainData.heightmapHeight;
+                float fx = (float)x / terrainData.heightmapWidth;
+                float fy = (float)y / terrainData.heightmapHeight;
                 float scale = FlattenEdges.GetPixelBilinear(fx, fy).grayscale;
                 heights[y, x] *= scale;
             }

@@ -115,7 +115,7 @@ public class Seasons : MonoBehaviour
         int seasonIndex = (int)Mathf.Floor(curveValue) % 4;
         Season previousSeason = this.current;
         this.current = (Season)seasonIndex;
-        this.currentSeasonProgress = curveValue - (float)seasonIndex;
+        this.currentSeasonProgress = curveValue - seasonIndex;
         this.cycleProgress = curveValue / 4f;
 
         if (previousSeason != this.current)

@@ -1,6 +1,4 @@
 using UnityEngine;
-#if UNITY_IOS
-#endif
 
 public class SilverLiningWithTOD : MonoBehaviour
 {
@@ -62,10 +60,10 @@ public class SilverLiningWithTOD : MonoBehaviour
 
     private void TranslateTime()
     {
-        time.SetDate((int)(sky.Cycle.Year), (int)(sky.Cycle.Month), (int)(sky.Cycle.Day));
-        int hour = (int)(int)(sky.Cycle.Hour);
+        time.SetDate(sky.Cycle.Year, sky.Cycle.Month, sky.Cycle.Day);
+        int hour = (int)sky.Cycle.Hour;
         float minute = (float)((sky.Cycle.Hour - hour) * 60.0);
-        double second = (double)((minute - (int)minute) * 60.0);
+        double second = (minute - (int)minute) * 60.0;
         time.SetTime(hour, (int)minute, second, sky.Cycle.UTC, false);
     }
 

@@ -156,8 +156,7 @@ public class SpaceDebris : UnityEngine.MonoBehaviour {
 		m_transform.localScale = UnityEngine.Vector3.one * UnityEngine.Random.Range(ScaleMin, ScaleMax);
 
 		if (TrailFX) {
-			var scale = m_transform.localScale.x;
-			TrailFX.startSize *= scale;
+			TrailFX.startSize *= m_transform.localScale.x;
 			TrailFX.simulationSpace = UnityEngine.ParticleSystemSimulationSpace.World;
 		}
 
@@ -300,8 +299,7 @@ public class SpaceDebris : UnityEngine.MonoBehaviour {
 		}
 
 		if (TrailFX) {
-			var scale = m_loadedScale.x;
-			TrailFX.startSize *= scale;
+			TrailFX.startSize *= m_loadedScale.x;
 			TrailFX.simulationSpace = UnityEngine.ParticleSystemSimulationSpace.World;
 		}
 
