@@ -496,9 +496,8 @@ public class FloraManager : MonoBehaviour {
 		var satnoise = Mountain.getSatNoise(new Vector3(tx, height, tz));
 		var result = "TryPlaceTree at (" + gx + ", " + gz + "):" +
 			"\nHeight: " + height + ", Slope: " + slope + ", Saturation: " + satnoise;
-		// Trees only grow where saturation is above 0.7, the same value as
-		// kTreeSaturationThreshold.
-		if (satnoise > 0.7f) {
+		// Trees only grow where saturation is above kTreeSaturationThreshold.
+		if (satnoise > kTreeSaturationThreshold) {
 			var breed = parent.Breed;
 			var t = Array.Find<TreeType>(TreeTypes, delegate(TreeType obj) {
 				return obj.Breed == breed;
@@ -752,10 +751,10 @@ public class FloraManager : MonoBehaviour {
 				float height, slope;
 				this.SampleHeightmap(tx, tz, out height, out slope);
 
-				var easep = Mountain.getSatNoise(new Vector3(tx, height, tz));
+				var satnoise = Mountain.getSatNoise(new Vector3(tx, height, tz));
 				var result = "PlaceRocks at (" + gx + ", " + gz + "):" +
-					"\nHeight: " + height + ", Slope: " + slope + ", Saturation: " + easep;
-				if (easep < 0.2f) {
+					"\nHeight: " + height + ", Slope: " + slope + ", Saturation: " + satnoise;
+				if (satnoise < 0.2f) {
 					var rock = CoolStuff.Any(RockTypes);
 					Vector3 pos;
 					if (slope <= rock.MaxSlope
@@ -821,7 +820,7 @@ public class FloraManager : MonoBehaviour {
 					Vector3 pos;
 					// A height of -1 starts the ray below the mountain, and the upward ray then
 					// hits its underside.
-					if (height > 0.2f && easep > 0.7f && this.MountainPosition(tx, tz, -1.0f, Vector3.up, out pos)) {
+					if (height > 0.2f && satnoise > 0.7f && this.MountainPosition(tx, tz, -1.0f, Vector3.up, out pos)) {
 						pos.y += 10.0f;
 						var rot = UnityEngine.Random.rotation;
 
@@ -915,10 +914,10 @@ public class FloraManager : MonoBehaviour {
 					float height, slope;
 					this.SampleHeightmap(tx, tz, out height, out slope);
 
-					var easep = Mountain.getSatNoise(new Vector3(tx, height, tz));
+					var satnoise = Mountain.getSatNoise(new Vector3(tx, height, tz));
 					var result = "PlaceTrees at (" + gx + ", " + gz + "):" +
-						"\nHeight: " + height + ", Slope: " + slope + ", Saturation: " + easep;
-					if (easep > 0.7f) {
+						"\nHeight: " + height + ", Slope: " + slope + ", Saturation: " + satnoise;
+					if (satnoise > kTreeSaturationThreshold) {
 						var tree = CoolStuff.Any(TreeTypes);
 						result += " => TreeType " + tree.Breed + " with MaxSlope: " + tree.MaxSlope + ", MinHeight: " + tree.TreeLineMinHeight + " MaxHeight: " + tree.TreeLineMaxHeight;
 						if (slope <= tree.MaxSlope
