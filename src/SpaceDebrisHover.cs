@@ -130,7 +130,7 @@ public class SpaceDebrisHover : UnityEngine.MonoBehaviour {
 			break;
 		
 		case State.Positioning:
-			var offset = UnityEngine.Vector3.left * UnityEngine.Input.GetAxis("mouse x") * 0.1f + UnityEngine.Vector3.up * UnityEngine.Input.GetAxis("mouse y") * 0.1f;
+			var offset = UnityEngine.Vector3.left * UnityEngine.Input.GetAxis("Mouse X") * 0.1f + UnityEngine.Vector3.up * UnityEngine.Input.GetAxis("Mouse Y") * 0.1f;
 			// Mouse deltas are scaled by 0.1 as a local offset, so debris scale also affects
 			// speed.
 			var nextTargetPosition = m_debris.transform.TransformPoint(offset);

@@ -23,7 +23,7 @@ namespace UnityEngine {
 		internal static void Clear() { s_keys.Clear(); s_mouseX = s_mouseY = 0; s_downOn = s_upOn = null; }
 		public static bool GetKeyDown(string name) => s_keys.Contains(name);
 		public static float GetAxis(string axisName) =>
-			axisName.Equals("mouse x", StringComparison.OrdinalIgnoreCase) ? s_mouseX : axisName.Equals("mouse y", StringComparison.OrdinalIgnoreCase) ? s_mouseY : 0;
+			axisName == "Mouse X" ? s_mouseX : axisName == "Mouse Y" ? s_mouseY : 0;
 	}
 
 	public struct Resolution {
